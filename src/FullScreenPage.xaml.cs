@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static MeldeVio.Helpers.Interfaces;
+using MeldeVio.Helpers.Interfaces;
 
 namespace MeldeVio
 {
