@@ -104,17 +104,22 @@ namespace MeldeVio
                 await Task.Delay(1000);
                 if (isRefreshing)
                 {
-                    App.SOLDAZASettings.Tick();
-                    if (counter % 30 == 0)
+                    // On the main thread: the settings and the page's binding context feed the
+                    // views.
+                    await Device.InvokeOnMainThreadAsync(async () =>
                     {
-                        App.SOLDAZASettings = await Code.Refresh_Data(App.SOLDAZASettings);
-                        this.BindingContext = App.SOLDAZASettings.Cameras;
-                        Device.BeginInvokeOnMainThread(() =>
+                        App.SOLDAZASettings.Tick();
+                        if (counter % 30 == 0)
                         {
-                            App.SOLDAZASettings.LoadNextImage();
-                            image.Source = App.SOLDAZASettings.Image;
-                        });
-                    }
+                            App.SOLDAZASettings = await Code.Refresh_Data(App.SOLDAZASettings);
+                            this.BindingContext = App.SOLDAZASettings.Cameras;
+                            Device.BeginInvokeOnMainThread(() =>
+                            {
+                                App.SOLDAZASettings.LoadNextImage();
+                                image.Source = App.SOLDAZASettings.Image;
+                            });
+                        }
+                    });
                     // Recursion continues the loop only while isRefreshing stays true.
                     await LoadData();
                 }

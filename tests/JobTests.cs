@@ -135,12 +135,17 @@ namespace MeldeVio.Tests
             StartWithCameras();
             Open(1);
             var overlay = OnMain(() => Find<TimeGrid>(Phone.Top));
+            // The clock and the refresh change what views are bound to: on the main thread only.
+            var offMain = false;
+            App.SOLDAZASettings.PropertyChanged += (s, e) => offMain |= Device.IsInvokeRequired;
+            Phone.Top.BindingContextChanged += (s, e) => offMain |= Device.IsInvokeRequired;
             Until(() => Regex.IsMatch(Texts(overlay)[0], @"^\d\d:\d\d$"));
             Assert.Equal(new[] { DateTime.Now.ToLongDateString(), "7°", "8°", "9°", "10°", "11°", "12°" }, OnMain(() => Texts(overlay).Skip(1)));
             Assert.Equal(new[] { "cloud", "w1", "w2", "w3", "w4", "w5" }, OnMain(() => Views(overlay).OfType<Image>().Select(image => ((UriImageSource)image.Source).Uri.Segments.Last().Replace(".png", ""))));
             feed.Body = feed.Body.Replace("7°", "6°");
             var snapshot = Find<Image>(Phone.Top);
             Until(() => Texts(overlay)[2] == "6°" && ((UriImageSource)snapshot.Source).Uri.Fragment.Length > 1, 40);
+            Assert.False(offMain);
         }
 
         [Fact]
