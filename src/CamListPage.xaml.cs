@@ -42,11 +42,11 @@ namespace MeldeVio
                 {
                     // Android and UWP open the camera modally. Other platforms push it onto the
                     // navigation stack.
-                    if (Device.RuntimePlatform == "Android")
+                    if (Device.RuntimePlatform == Device.Android)
                     {
                         await Navigation.PushModalAsync(new FullScreenPage(cam));
                     }
-                    else if (Device.RuntimePlatform == "UWP")
+                    else if (Device.RuntimePlatform == Device.UWP)
                     {
                         await Navigation.PushModalAsync(new FullScreenPage(cam));
                     }

@@ -46,7 +46,7 @@ namespace MeldeVio
                     App.SOLDAZASettings.Stream = cam.Stream;
                     Device.BeginInvokeOnMainThread(async () =>
                     {
-                        if (Device.RuntimePlatform == "iOS" || Device.RuntimePlatform == "Android")
+                        if (Device.RuntimePlatform == Device.iOS || Device.RuntimePlatform == Device.Android)
                         {
                             // The static snapshot is hidden so the video view fills the grid in
                             // its place.
@@ -67,7 +67,7 @@ namespace MeldeVio
                             CrossMediaManager.Current.MediaPlayer.VideoAspect = VideoAspectMode.AspectFit;
                             await CrossMediaManager.Current.Play(mediaItem);
                         }
-                        else if (Device.RuntimePlatform == "UWP")
+                        else if (Device.RuntimePlatform == Device.UWP)
                         {
                             var te = DependencyService.Get<ILocalize>().SetStream(App.SOLDAZASettings.Stream);
                             // SetStream may return null, in which case no view is added and the
@@ -138,7 +138,7 @@ namespace MeldeVio
             isRefreshing = false;
             try
             {
-                if (Device.RuntimePlatform == "iOS" || Device.RuntimePlatform == "Android")
+                if (Device.RuntimePlatform == Device.iOS || Device.RuntimePlatform == Device.Android)
                 {
                     // Stop is called only on the platforms where playback was started.
                     if (!CrossMediaManager.Current.IsStopped())
