@@ -124,9 +124,8 @@ namespace MeldeVio
                     await LoadData();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var a = ex;
                 // Any exception restarts the one-second cycle; with isRefreshing false the next
                 // call returns after its delay.
                 await LoadData();
