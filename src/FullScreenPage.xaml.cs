@@ -51,14 +51,14 @@ namespace MeldeVio
                             // The static snapshot is hidden so the video view fills the grid in
                             // its place.
                             image.IsVisible = false;
-                            var me = new VideoView();
-                            me.IsVisible = true;
+                            var videoView = new VideoView();
+                            videoView.IsVisible = true;
                             var tgr = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
                             // The video view covers the grid, so it needs its own tap handler to
                             // toggle the clock.
                             tgr.Tapped += (s, e) => ToggleTime();
-                            me.GestureRecognizers.Add(tgr);
-                            mediaGrid.Children.Add (me);
+                            videoView.GestureRecognizers.Add(tgr);
+                            mediaGrid.Children.Add (videoView);
 
                             var mediaItem = await CrossMediaManager.Current.Extractor.CreateMediaItem(App.SOLDAZASettings.Stream);
                             mediaItem.MediaType = MediaType.Dash;
@@ -69,15 +69,15 @@ namespace MeldeVio
                         }
                         else if (Device.RuntimePlatform == Device.UWP)
                         {
-                            var te = DependencyService.Get<ILocalize>().SetStream(App.SOLDAZASettings.Stream);
+                            var streamView = DependencyService.Get<ILocalize>().SetStream(App.SOLDAZASettings.Stream);
                             // SetStream may return null, in which case no view is added and the
                             // snapshot stays visible.
-                            if (te != null)
+                            if (streamView != null)
                             {
                                 var tgr = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
                                 tgr.Tapped += (s, e) => ToggleTime();
-                                te.GestureRecognizers.Add(tgr);
-                                this.mediaGrid.Children.Add(te);
+                                streamView.GestureRecognizers.Add(tgr);
+                                this.mediaGrid.Children.Add(streamView);
                             }
                         }
                     });
@@ -86,8 +86,8 @@ namespace MeldeVio
                 // and stays the last child that ToggleTime looks for.
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    var mediaControlsGrid = new TimeGrid { BindingContext = App.SOLDAZASettings };
-                    mediaGrid.Children.Add(mediaControlsGrid);
+                    var timeGrid = new TimeGrid { BindingContext = App.SOLDAZASettings };
+                    mediaGrid.Children.Add(timeGrid);
                 });
                 
                 await LoadData();
@@ -157,8 +157,8 @@ namespace MeldeVio
             {
                 // Only the last grid child is toggled; if another view ends up last, a tap does
                 // nothing.
-                if (this.mediaGrid.Children.LastOrDefault() is TimeGrid tc)
-                    tc.IsVisible = !tc.IsVisible;
+                if (this.mediaGrid.Children.LastOrDefault() is TimeGrid timeGrid)
+                    timeGrid.IsVisible = !timeGrid.IsVisible;
             }
             catch (Exception)
             {
